@@ -8,9 +8,9 @@ namespace IpsteckerExample
     {
         static void Main(string[] args)
         {
-            // The empty second argument is passed as given; an IP literal means the demo only
-            // reaches a strip at that address on the local network.
-            var ipStecker = new Ipstecker("192.168.0.219", "");
+            // The empty second argument is passed as given; the host comes from the first
+            // command-line argument, and the IP literal is the default when none is given.
+            var ipStecker = new Ipstecker(args.Length > 0 ? args[0] : "192.168.0.219", "");
             var states = ipStecker.GetState();
 
             Console.WriteLine("Actual state:");
