@@ -45,7 +45,7 @@ namespace IPSteckerLib
 
         protected void Close()
         {
-            if (tcpClientC != null && tcpClientC.Connected)
+            if (tcpClientC != null)
             {
                 tcpClientC.Close();
             }
@@ -178,8 +178,19 @@ namespace IPSteckerLib
             Byte[] bMessage = new Byte[this.tcpClientC.ReceiveBufferSize];
 
             // Each call consumes one reply from the strip, so reads and writes must alternate in
-            // the order of the dialog.
-            tcpClientStream.Read(bMessage, 0, this.tcpClientC.ReceiveBufferSize);
+            // the order of the dialog. A reply may come in several TCP segments, so reading goes on
+            // until the strip sends nothing more for 100 ms or closes the connection.
+            int count = 0;
+            do
+            {
+                int read = tcpClientStream.Read(bMessage, count, bMessage.Length - count);
+                if (read == 0)
+                {
+                    break;
+                }
+                count += read;
+            }
+            while (count < bMessage.Length && this.tcpClientC.Client.Poll(100000, SelectMode.SelectRead));
 
             // The buffer has ReceiveBufferSize bytes, but only the received part is filled; the
             // rest stays zero and becomes NUL characters.

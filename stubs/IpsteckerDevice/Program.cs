@@ -31,6 +31,9 @@ namespace IpsteckerDevice
 
         public int Port { get; }
 
+        // Milliseconds between the lines of a reply; above 0 each line goes out in a write of its own.
+        public int LinePause { get; set; }
+
         public void Stop()
         {
             listener.Stop();
@@ -55,9 +58,9 @@ namespace IpsteckerDevice
                     }
                 }
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is InvalidOperationException)
             {
-                // Stop() ends the waiting accept.
+                // Stop() ends the waiting accept, or the next one if it came while a client was served.
             }
         }
 
@@ -111,11 +114,15 @@ namespace IpsteckerDevice
             return line.ToString().Trim('\r');
         }
 
-        // Each reply goes out in one write, since the library reads it with a single Read.
-        protected static void Send(NetworkStream stream, String text)
+        // Each reply goes out in one write, or line by line with LinePause between, as in several TCP segments.
+        protected void Send(NetworkStream stream, String text)
         {
-            Byte[] bytes = Encoding.ASCII.GetBytes(text);
-            stream.Write(bytes, 0, bytes.Length);
+            foreach (String piece in LinePause > 0 ? Regex.Split(text, "(?<=\n)") : new[] { text })
+            {
+                Byte[] bytes = Encoding.ASCII.GetBytes(piece);
+                stream.Write(bytes, 0, bytes.Length);
+                Thread.Sleep(LinePause);
+            }
         }
     }
 

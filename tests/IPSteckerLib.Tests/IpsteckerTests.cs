@@ -32,6 +32,13 @@ namespace IPSteckerLib.Tests
         }
 
         [Fact]
+        public void GetStateReadsRepliesThatArriveInPieces()
+        {
+            device.LinePause = 20;
+            Assert.Equal(States(), Strip().GetState());
+        }
+
+        [Fact]
         public void PlugSwitchToShowsInTheNextGetState()
         {
             var ipStecker = Strip();
