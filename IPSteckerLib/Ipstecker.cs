@@ -155,13 +155,13 @@ namespace IPSteckerLib
         /// <param name="message">Zu sendender String</param>
         protected void WriteSocket(String message)
         {
-            NetworkStream topClientStream = tcpClientC.GetStream();
+            NetworkStream tcpClientStream = tcpClientC.GetStream();
 
             // Every message ends with "\n\r" so the strip treats it as a completed input line.
             Byte[] bmessage = Encoding.UTF8.GetBytes(message + "\n\r");
 
-            topClientStream.Write(bmessage, 0, bmessage.Length);
-            topClientStream.Flush();
+            tcpClientStream.Write(bmessage, 0, bmessage.Length);
+            tcpClientStream.Flush();
         }
 
         /// <summary>
