@@ -196,15 +196,9 @@ namespace IPSteckerLib
             // rest stays zero and becomes NUL characters.
             rString = Encoding.ASCII.GetString(bMessage);
 
-            String pattern = "\\0";
-
-            String replacement = "";
-
-            Regex rgx = new Regex(pattern);
-
             // Removing the NULs leaves only the received text, e.g. 5 bytes read into 8192 gives a
             // 5-character string.
-            return rgx.Replace(rString, replacement);
+            return Regex.Replace(rString, "\\0", "");
         }
 
         #endregion
